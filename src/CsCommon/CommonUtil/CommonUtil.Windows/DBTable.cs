@@ -1,0 +1,49 @@
+using System;
+
+#if TRACE
+#endif
+using System.Linq.Expressions;
+
+using System.Web;
+
+
+namespace CommonUtil
+{    
+    /// <summary>
+    /// SQL查询条件: 逻辑, 字段, 操作符, 值
+    /// </summary>
+    public class DB_SqlCondition
+    {
+        public string Operate
+        {
+            set
+            {
+                _operate = value;
+            }
+            get
+            {
+                if (String.IsNullOrWhiteSpace(_operate))
+                    return "=";
+                else
+                {
+                    switch (_operate)
+                    { 
+                        case "gt":
+                            return ">";
+                        case "lt":
+                            return "<";
+                        case "gte":
+                            return ">=";
+                        case "lte":
+                            return "<=";
+                    }
+                    return _operate;
+                }
+            }
+        }
+        public string Logic = "";
+        public string Field = "";
+        protected string _operate = "";
+        public string Value = "";
+    }
+}
