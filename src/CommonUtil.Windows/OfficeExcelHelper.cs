@@ -142,6 +142,7 @@ namespace CommonUtil
                     
 		            int rowCount = worksheet.UsedRange.Rows.Count;
 		            int columnCount = worksheet.UsedRange.Columns.Count;
+		            if (!hasTitle) for (int colIndex = 1; colIndex <= columnCount; colIndex++) dt.Columns.Add();
 
 		            for (int rowIndex = 1; rowIndex <= rowCount; rowIndex++)
 		            {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
+using ListItem = System.Web.UI.WebControls.ListItem;
 
 
 namespace CommonUtil.CustomControls

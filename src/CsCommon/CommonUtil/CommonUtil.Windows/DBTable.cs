@@ -10,6 +10,16 @@ using System.Web;
 namespace CommonUtil
 {    
     /// <summary>
+    /// 数据操作类型: 插入, 更新, 删除
+    /// </summary>
+    public enum DBHelper_IUD
+    {
+        Insert,
+        Update,
+        Delete
+    }
+
+    /// <summary>
     /// SQL查询条件: 逻辑, 字段, 操作符, 值
     /// </summary>
     public class DB_SqlCondition
