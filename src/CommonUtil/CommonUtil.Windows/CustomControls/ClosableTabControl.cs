@@ -49,7 +49,6 @@ namespace CommonUtil.CustomControls
                     Point p4 = new Point(headerRect.X + headerRect.Width - 3, headerRect.Y + 3);
                     e.Graphics.DrawLine(closeButtonPen, p3, p4);
                 }
-                e.Graphics.Dispose();
             }
             catch(Exception ee)
             {
