@@ -1,5 +1,9 @@
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
+using System.Linq;
+using System.Web.UI;
+using System.Web.UI.WebControls;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -61,6 +65,32 @@ namespace CommonUtil.Tests
             Assert.False(DBHelper_ext.BuildTableDataEditWindow(broken, null, DBHelper_ext.Op_Mode.op_add, out html, out json));
             Assert.False((bool)JObject.Parse(json)["success"]);
             Assert.NotEqual("", (string)JObject.Parse(json)["message"]);
+        }
+
+        [Fact]
+        public void GridviewFromColumnComments()
+        {
+            var cols = Columns();
+            cols.Rows.Add("5", "level", "int(4)", "False", "True", "", "级别", "1=低,2=高", null, null, "readonly", null);
+            var data = Data();
+            data.Columns.Add("level", typeof(int));
+            data.Rows[0]["level"] = 2;
+            var gv = new GridView();
+            Assert.True(DBHelper_ext.UseFieldCommentToAssembleGridview(cols, data, ref gv, "<a href=\"?id={0}\">{0}</a>"));
+            Assert.Equal(new[] { "编号:id", "状态:status", "级别:level_new" }, gv.Columns.Cast<BoundField>().Select(f => f.HeaderText + ":" + f.DataField));
+            Assert.Equal(new[] { "id" }, gv.DataKeyNames);
+            var html = new StringWriter();
+            gv.RenderControl(new HtmlTextWriter(html));
+            Assert.Contains("<td><a href=\"?id=7\">7</a></td><td>乙</td><td>高</td>", html.ToString());
+            Assert.DoesNotContain("x&gt;", html.ToString());
+            Assert.False(data.Columns.Contains("memo"));
+
+            gv = new GridView();
+            DBHelper_ext.UseFieldCommentToAssembleGridview(Columns(), Data(), ref gv, "", false);
+            Assert.Equal(new[] { "编号", "状态", "note" }, gv.Columns.Cast<BoundField>().Select(f => f.HeaderText));
+            html = new StringWriter();
+            gv.RenderControl(new HtmlTextWriter(html));
+            Assert.Contains("<td>7</td><td>乙</td><td>n</td>", html.ToString());
         }
 
         [Fact]
