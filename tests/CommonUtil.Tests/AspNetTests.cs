@@ -5,6 +5,8 @@ using System.Linq;
 using System.Web;
 using System.Web.Hosting;
 using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
 using Xunit;
 
 namespace CommonUtil.Tests
@@ -56,12 +58,36 @@ namespace CommonUtil.Tests
         }
 
         public string CookieName() { return FormsAuthentication.FormsCookieName; }
+
+        public string Grid(bool ignoreEmptyComment)
+        {
+            var cols = DBHelperExtTests.Columns();
+            cols.Rows.Add("5", "level", "int(4)", "False", "True", "", "级别", "1=低,2=高", null, null, "readonly", null);
+            var data = DBHelperExtTests.Data();
+            data.Columns.Add("level", typeof(int));
+            data.Rows[0]["level"] = 2;
+            var gv = new GridView();
+            bool ok = DBHelper_ext.UseFieldCommentToAssembleGridview(cols, data, ref gv, "<a href=\"?id={0}\">{0}</a>", ignoreEmptyComment);
+            var html = new StringWriter();
+            gv.RenderControl(new HtmlTextWriter(html));
+            return string.Join("|", ok, string.Join(",", gv.Columns.Cast<BoundField>().Select(f => f.HeaderText + ":" + f.DataField)),
+                string.Join(",", gv.DataKeyNames), data.Columns.Contains("memo"), html);
+        }
+
+        public string[] EditWindow(DBHelper_ext.Op_Mode mode, bool withData, bool broken)
+        {
+            var cols = DBHelperExtTests.Columns();
+            if (broken) cols.Columns.Remove("op_view");
+            string html, json;
+            bool ok = DBHelper_ext.BuildTableDataEditWindow(cols, withData ? DBHelperExtTests.Data() : null, mode, out html, out json);
+            return new[] { ok.ToString(), html, json };
+        }
     }
 
+    /// <summary>System.Web's runtime (HttpUtility too) stays out of the test AppDomain: it would take over the configuration there.</summary>
     public class AspNetTests
     {
-        [Fact]
-        public void SignInSetsTheFormsCookieAndSignOutClearsIt()
+        internal static readonly Lazy<AspNetHost> Host = new Lazy<AspNetHost>(() =>
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(dir, "bin"));
@@ -71,7 +97,13 @@ namespace CommonUtil.Tests
 <authentication mode=""Forms"" />
 <httpHandlers><add verb=""*"" path=""*.ashx"" type=""CommonUtil.Tests.AuthHandler, CommonUtil.Tests"" /></httpHandlers>
 </system.web></configuration>");
-            var host = (AspNetHost)ApplicationHost.CreateApplicationHost(typeof(AspNetHost), "/", dir);
+            return (AspNetHost)ApplicationHost.CreateApplicationHost(typeof(AspNetHost), "/", dir);
+        });
+
+        [Fact]
+        public void SignInSetsTheFormsCookieAndSignOutClearsIt()
+        {
+            var host = Host.Value;
             string name = host.CookieName();
 
             string[] signIn = host.Get("signin.ashx", "");
@@ -85,6 +117,19 @@ namespace CommonUtil.Tests
             string cleared = signOut.Single(h => h.StartsWith("Set-Cookie: " + name + "="));
             Assert.Equal(name + "=", cleared.Substring("Set-Cookie: ".Length).Split(';')[0]);
             Assert.Equal("anonymous", host.Get("who.ashx", "")[0]);
+        }
+
+        [Fact]
+        public void GridviewFromColumnComments()
+        {
+            string[] grid = Host.Value.Grid(true).Split('|');
+            Assert.Equal(new[] { "True", "编号:id,状态:status,级别:level_new", "id", "False" }, grid.Take(4));
+            Assert.Contains("<td><a href=\"?id=7\">7</a></td><td>乙</td><td>高</td>", grid[4]);
+            Assert.DoesNotContain("x&gt;", grid[4]);
+
+            grid = Host.Value.Grid(false).Split('|');
+            Assert.Equal("编号:id,状态:status,note:note,级别:level_new", grid[1]);
+            Assert.Contains("<td><a href=\"?id=7\">7</a></td><td>乙</td><td>n</td><td>高</td>", grid[4]);
         }
     }
 }

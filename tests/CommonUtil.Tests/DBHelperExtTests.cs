@@ -1,9 +1,5 @@
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
-using System.Linq;
-using System.Web.UI;
-using System.Web.UI.WebControls;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -38,59 +34,35 @@ namespace CommonUtil.Tests
         [Fact]
         public void BuildsAddAndEditWindows()
         {
-            string html, json;
-            Assert.True(DBHelper_ext.BuildTableDataEditWindow(Columns(), null, DBHelper_ext.Op_Mode.op_add, out html, out json));
+            var host = AspNetTests.Host.Value;
+            string[] rst = host.EditWindow(DBHelper_ext.Op_Mode.op_add, false, false);
+            string html = rst[1], json = rst[2];
+            Assert.Equal("True", rst[0]);
             Assert.StartsWith("<table id=\"tbl_orders\">", html);
             Assert.DoesNotContain("tr_id", html);
             Assert.DoesNotContain("tr_note", html);
             Assert.Contains("<select id=\"slt_status\" ><option selected=\"selected\" value=\"A\">甲</option><option value=\"B\">乙</option></select><span style=\"color:red;\">*</span>", html);
             Assert.Contains("<input id=\"tb_memo\" type=\"text\" value=\"\" /></td>", html);
-            var rst = JObject.Parse(json);
-            Assert.True((bool)rst["success"]);
-            Assert.Equal(4, (int)rst["count"]);
-            Assert.Equal("slt_status", (string)rst["data"][1]["id"]);
-            Assert.Equal("状态", (string)rst["data"][1]["title"]);
+            var parsed = JObject.Parse(json);
+            Assert.True((bool)parsed["success"]);
+            Assert.Equal(4, (int)parsed["count"]);
+            Assert.Equal("slt_status", (string)parsed["data"][1]["id"]);
+            Assert.Equal("状态", (string)parsed["data"][1]["title"]);
 
-            Assert.True(DBHelper_ext.BuildTableDataEditWindow(Columns(), Data(), DBHelper_ext.Op_Mode.op_edit, out html, out json));
+            rst = host.EditWindow(DBHelper_ext.Op_Mode.op_edit, true, false);
+            html = rst[1];
+            json = rst[2];
             Assert.Contains("<input id=\"tb_id\" type=\"text\" value=\"7\" readonly=\"readonly\"/><span style=\"color:red;\">*</span>", html);
             Assert.Contains("<option selected=\"selected\" value=\"B\">乙</option>", html);
             Assert.Contains("value=\"&lt;x&gt;\"", html);
             Assert.Equal("7", (string)JObject.Parse(json)["data"][0]["default"]);
 
-            DBHelper_ext.BuildTableDataEditWindow(Columns(), Data(), DBHelper_ext.Op_Mode.op_view, out html, out json);
-            Assert.Contains("<input id=\"tb_status\" type=\"text\" value=\"乙\" readonly=\"readonly\"/>", html);
+            Assert.Contains("<input id=\"tb_status\" type=\"text\" value=\"乙\" readonly=\"readonly\"/>", host.EditWindow(DBHelper_ext.Op_Mode.op_view, true, false)[1]);
 
-            var broken = Columns();
-            broken.Columns.Remove("op_view");
-            Assert.False(DBHelper_ext.BuildTableDataEditWindow(broken, null, DBHelper_ext.Op_Mode.op_add, out html, out json));
-            Assert.False((bool)JObject.Parse(json)["success"]);
-            Assert.NotEqual("", (string)JObject.Parse(json)["message"]);
-        }
-
-        [Fact]
-        public void GridviewFromColumnComments()
-        {
-            var cols = Columns();
-            cols.Rows.Add("5", "level", "int(4)", "False", "True", "", "级别", "1=低,2=高", null, null, "readonly", null);
-            var data = Data();
-            data.Columns.Add("level", typeof(int));
-            data.Rows[0]["level"] = 2;
-            var gv = new GridView();
-            Assert.True(DBHelper_ext.UseFieldCommentToAssembleGridview(cols, data, ref gv, "<a href=\"?id={0}\">{0}</a>"));
-            Assert.Equal(new[] { "编号:id", "状态:status", "级别:level_new" }, gv.Columns.Cast<BoundField>().Select(f => f.HeaderText + ":" + f.DataField));
-            Assert.Equal(new[] { "id" }, gv.DataKeyNames);
-            var html = new StringWriter();
-            gv.RenderControl(new HtmlTextWriter(html));
-            Assert.Contains("<td><a href=\"?id=7\">7</a></td><td>乙</td><td>高</td>", html.ToString());
-            Assert.DoesNotContain("x&gt;", html.ToString());
-            Assert.False(data.Columns.Contains("memo"));
-
-            gv = new GridView();
-            DBHelper_ext.UseFieldCommentToAssembleGridview(Columns(), Data(), ref gv, "", false);
-            Assert.Equal(new[] { "编号", "状态", "note" }, gv.Columns.Cast<BoundField>().Select(f => f.HeaderText));
-            html = new StringWriter();
-            gv.RenderControl(new HtmlTextWriter(html));
-            Assert.Contains("<td>7</td><td>乙</td><td>n</td>", html.ToString());
+            rst = host.EditWindow(DBHelper_ext.Op_Mode.op_add, false, true);
+            Assert.Equal("False", rst[0]);
+            Assert.False((bool)JObject.Parse(rst[2])["success"]);
+            Assert.NotEqual("", (string)JObject.Parse(rst[2])["message"]);
         }
 
         [Fact]
