@@ -36,7 +36,7 @@ namespace CommonUtil
                         ICell cell = titleRow == null ? null : titleRow.GetCell(c);
                         dt.Columns.Add(cell == null ? "" : formatter.FormatCellValue(cell));
                     }
-                    for (int r = firstRowAsTitle ? sheet.FirstRowNum + 1 : sheet.FirstRowNum; r <= sheet.LastRowNum; r++)
+                    for (int r = firstRowAsTitle ? sheet.FirstRowNum + 1 : sheet.FirstRowNum; r <= sheet.LastRowNum && sheet.PhysicalNumberOfRows > 0; r++)
                     {
                         IRow row = sheet.GetRow(r);
                         DataRow dr = dt.NewRow();

@@ -86,13 +86,12 @@ static class Translator
         sql = ifNotExistsCreate.Replace(sql, "create table if not exists ");
         var sb = new StringBuilder();
         int at = 0;
-        foreach (Match m in literal.Matches(sql + "'"))
+        foreach (Match m in literal.Matches(sql))
         {
-            if (m.Index >= sql.Length) break;
             sb.Append(TranslateWords(sql.Substring(at, m.Index - at))).Append(m.Value);
             at = m.Index + m.Length;
         }
-        return sb.Append(TranslateWords(sql.Substring(Math.Min(at, sql.Length)))).ToString();
+        return sb.Append(TranslateWords(sql.Substring(at))).ToString();
     }
 
     static string TranslateWords(string part)
