@@ -50,31 +50,25 @@ namespace GemBox.Spreadsheet
     public class ExcelColumn { public int Width = -1; }
     public class ExcelRow { public int Height = -1; }
 
-    public class ExcelCells
+    /// <summary>Items made on first use, as GemBox hands out cells, columns and rows.</summary>
+    public class IndexedItems<TKey, T> where T : new()
     {
-        internal readonly Dictionary<Tuple<int, int>, ExcelCell> items = new Dictionary<Tuple<int, int>, ExcelCell>();
-        public ExcelCell this[int row, int column]
+        internal readonly Dictionary<TKey, T> items = new Dictionary<TKey, T>();
+        protected T GetOrAdd(TKey key)
         {
-            get
-            {
-                var key = Tuple.Create(row, column);
-                if (!items.ContainsKey(key)) items[key] = new ExcelCell();
-                return items[key];
-            }
+            if (!items.ContainsKey(key)) items[key] = new T();
+            return items[key];
         }
     }
 
-    public class IndexedItems<T> where T : new()
+    public class ExcelCells : IndexedItems<Tuple<int, int>, ExcelCell>
     {
-        internal readonly Dictionary<int, T> items = new Dictionary<int, T>();
-        public T this[int index]
-        {
-            get
-            {
-                if (!items.ContainsKey(index)) items[index] = new T();
-                return items[index];
-            }
-        }
+        public ExcelCell this[int row, int column] { get { return GetOrAdd(Tuple.Create(row, column)); } }
+    }
+
+    public class IndexedItems<T> : IndexedItems<int, T> where T : new()
+    {
+        public T this[int index] { get { return GetOrAdd(index); } }
     }
 
     public class ExcelWorksheet
