@@ -111,6 +111,7 @@ class Session
     readonly TcpClient client;
     readonly NetworkStream net;
     NpgsqlConnection pg;
+    long transaction;
 
     public Session(TcpClient client)
     {
@@ -192,6 +193,7 @@ class Session
                 Execute(Encoding.Unicode.GetString(message, headers, message.Length - headers), new List<NpgsqlParameter>(), false);
                 break;
             case 0x03: Rpc(message); break;
+            case 0x0E: Transaction(message); break;
             case 0x06:
                 var w = new Tokens();
                 w.Done(0x20, 0, 0, 0xFD);
@@ -273,6 +275,34 @@ class Session
             Execute((string)parameters[0].Value, parameters.Skip(2).ToList(), true);
         else
             Execute("SELECT * FROM " + proc + "(" + string.Join(", ", parameters.Select(p => p.ParameterName + " => @" + p.ParameterName)) + ")", parameters, true);
+    }
+
+    /// <summary>Transaction manager request: begin (5), commit (7) or rollback (8) on the session's PostgreSQL connection.</summary>
+    void Transaction(byte[] m)
+    {
+        int request = BitConverter.ToUInt16(m, BitConverter.ToInt32(m, 0));
+        string sql = request == 5 ? "BEGIN" : request == 7 ? "COMMIT" : request == 8 ? "ROLLBACK" : null;
+        if (sql == null)
+        {
+            Send(Tokens.Error("transaction request " + request + " is not supported by the stand-in").ToArray());
+            return;
+        }
+        try
+        {
+            new NpgsqlCommand(sql, pg).ExecuteNonQuery();
+        }
+        catch (Exception e)
+        {
+            Send(Tokens.Error(e.Message).ToArray());
+            return;
+        }
+        // ENVCHANGE 8 carries the new transaction descriptor; 9 and 10 the one that ended
+        var w = new Tokens();
+        w.Byte(0xE3); w.UShort(11);
+        if (request == 5) { w.Byte(8); w.Byte(8); w.Bytes(BitConverter.GetBytes(++transaction)); w.Byte(0); }
+        else { w.Byte((byte)(request + 2)); w.Byte(0); w.Byte(8); w.Bytes(BitConverter.GetBytes(transaction)); }
+        w.Done(0, 0, 0, 0xFD);
+        Send(w.ToArray());
     }
 
     static object ReadValue(BinaryReader r)

@@ -89,6 +89,22 @@ namespace CommonUtil.Tests
             db.ExecuteNonQuery_RawTrans(new StringBuilder("insert into tran_t values(3);\r\ninsert into tran_t values(1);\r\n"), "bad");
             Assert.Equal(new object[] { 1, 2 }, Db.Sql("select id from tran_t order by id").Rows.Cast<DataRow>().Select(r => r[0]));
         }
+
+        [Fact]
+        public void IUDDataInCallersTransactionRollsBackOrCommits()
+        {
+            Db.Sql("create table ledger(id int primary key, memo nvarchar(20));");
+            var db = new DBHelper(Db.Conn);
+            db.connection.Open();
+            var trans = (SqlTransaction)db.connection.BeginTransaction();
+            db.IUDData("ledger", DBHelper_IUD.Insert, Db.Fields("id", "1", "memo", "dropped"), null, trans);
+            trans.Rollback();
+            trans = (SqlTransaction)db.connection.BeginTransaction();
+            db.IUDData("ledger", DBHelper_IUD.Insert, Db.Fields("id", "2", "memo", "kept"), null, trans);
+            trans.Commit();
+            db.Close();
+            Assert.Equal(new object[] { 2 }, Db.Sql("select id from ledger").Rows.Cast<DataRow>().Select(r => r[0]));
+        }
     }
 
     public class DbSchemaTests
