@@ -107,6 +107,22 @@ namespace CommonUtil.Tests
         }
     }
 
+    public class DbIUDataAutoTransactionTests
+    {
+        [Fact]
+        public void IUDataAutoInCallersTransactionRollsBack()
+        {
+            Db.Sql("create table ledger_auto(id int primary key, amount int not null); insert into ledger_auto values(70, 1);");
+            var db = new DBHelper(Db.Conn);
+            db.connection.Open();
+            var trans = (SqlTransaction)db.connection.BeginTransaction();
+            db.IUData_Auto("ledger_auto", Db.Fields("id", "70", "amount", "2"), "id", false, new[] { Db.Cndt("id", "", "70") }, trans);
+            trans.Rollback();
+            db.Close();
+            Assert.Equal(1, Db.Sql("select amount from ledger_auto where id = 70").Value(0, 0).ToInt());
+        }
+    }
+
     public class DbSchemaTests
     {
         [Fact]

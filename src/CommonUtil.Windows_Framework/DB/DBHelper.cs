@@ -774,7 +774,7 @@ IF(@tran_error > 0)
             string affectCount = "";
             if (lSqlCndt != null)
             {
-                DataTable dt = GetData(tableName, lSqlCndt, 1, 1);
+                DataTable dt = CopyOne().GetData(tableName, lSqlCndt, 1, 1);
                 if (dt != null && dt.Rows.Count > 0)
                 {
                     execType = DBHelper_IUD.Update;
