@@ -59,7 +59,7 @@ static class Translator
 {
     const RegexOptions IC = RegexOptions.IgnoreCase | RegexOptions.Singleline;
 
-    static readonly Regex rawTrans = new Regex(@"^\s*BEGIN TRAN \w*;DECLARE @tran_error int;SET @tran_error = 0;\s*BEGIN TRY(.*)END TRY\s+BEGIN CATCH.*$", IC);
+    static readonly Regex rawTrans = new Regex(@"^\s*BEGIN TRAN \w*;(?:DECLARE @tran_error int;)?SET @tran_error = 0;\s*BEGIN TRY(.*)END TRY\s+BEGIN CATCH.*$", IC);
     static readonly Regex ifNotExistsCreate = new Regex(@"^\s*if\s+not\s+exists\s*\(.*?\)\s*create\s+table\s+", IC);
     static readonly Regex literal = new Regex(@"'(?:[^']|'')*'", IC);
     static readonly (Regex, string)[] rules =
@@ -364,10 +364,15 @@ class Session
     void Execute(string sql, List<NpgsqlParameter> parameters, bool rpc)
     {
         string body = Translator.RawTransBody(sql);
+        if (body != null)
+        {
+            RawTrans(body, parameters, rpc);
+            return;
+        }
         var w = new Tokens();
         try
         {
-            using (var cmd = new NpgsqlCommand(Translator.Translate(body ?? sql), pg))
+            using (var cmd = new NpgsqlCommand(Translator.Translate(sql), pg))
             {
                 cmd.Parameters.AddRange(parameters.ToArray());
                 long affected;
@@ -387,18 +392,47 @@ class Session
                 w.Done(affected >= 0 ? DoneCount : (ushort)0, 0, Math.Max(affected, 0), rpc ? (byte)0xFE : (byte)0xFD);
             }
         }
-        catch (PostgresException) when (body != null)
-        {
-            // the batch's CATCH block: all of it rolled back, nothing reported
-            w = new Tokens();
-            w.Done(DoneCount, 0, 0, 0xFD);
-        }
         catch (Exception e)
         {
             Console.WriteLine(e.Message + Environment.NewLine + sql);
             w = Tokens.Error(e.Message);
         }
         Send(w.ToArray());
+    }
+
+    /// <summary>ExecuteNonQuery_RawTrans' TRY block, a statement a line, as SQL Server runs it: the rows of the statements that ended
+    /// are reported even when a later one fails; then CATCH rolls all back (PostgreSQL's implicit transaction does) and counts
+    /// the failure in @tran_error, which goes back to the caller when it is a parameter.</summary>
+    void RawTrans(string body, List<NpgsqlParameter> parameters, bool rpc)
+    {
+        using (var batch = new NpgsqlBatch(pg))
+        {
+            foreach (string statement in Regex.Split(body, @";\s*\r?\n"))
+                if (statement.Trim() != "") batch.BatchCommands.Add(new NpgsqlBatchCommand(Translator.Translate(statement)));
+            int tranError = 0;
+            try
+            {
+                batch.ExecuteNonQuery();
+            }
+            catch (PostgresException)
+            {
+                tranError = 1;
+            }
+            var w = new Tokens();
+            if (rpc)
+            {
+                w.Byte(0x79); w.Int(0);
+                int ordinal = parameters.FindIndex(p => p.ParameterName == "tran_error");
+                // RETURNVALUE: ordinal after sp_executesql's statement and definition, name, output status, INTN(4)
+                if (ordinal >= 0)
+                {
+                    w.Byte(0xAC); w.UShort(ordinal + 2); w.BVarChar("@tran_error"); w.Byte(1); w.Int(0); w.UShort(0);
+                    w.Byte(0x26); w.Byte(4); w.Byte(4); w.Int(tranError);
+                }
+            }
+            w.Done(DoneCount, 0, batch.BatchCommands.Sum<NpgsqlBatchCommand>(c => Math.Max(c.RecordsAffected, 0)), rpc ? (byte)0xFE : (byte)0xFD);
+            Send(w.ToArray());
+        }
     }
 
     enum Kind { Int, Long, Bit, Float, DateTime, Binary, Text }

@@ -52,13 +52,16 @@ SELECT d.oid::int AS id,
              ELSE '(' || e || ')' END) AS text
   FROM (SELECT oid, regexp_replace(pg_get_expr(adbin, adrelid), '^\(?(.*?)\)?::[a-z ]+$', '\1') AS e FROM pg_attrdef) d;
 
+-- indid counts within its table, as SQL Server's does: 1 for the primary key or the CLUSTERed index, 2 on for the others
 CREATE OR REPLACE VIEW sys.sysindexes AS
-SELECT i.indrelid::int AS id, i.indexrelid::int AS indid, c.relname::citext AS name
+SELECT i.indrelid::int AS id, (CASE WHEN i.indisprimary OR i.indisclustered THEN 1
+            ELSE 1 + row_number() OVER (PARTITION BY i.indrelid, i.indisprimary OR i.indisclustered ORDER BY i.indexrelid) END)::int AS indid,
+       c.relname::citext AS name, i.indexrelid AS oid
   FROM pg_index i JOIN pg_class c ON c.oid = i.indexrelid;
 
 CREATE OR REPLACE VIEW sys.sysindexkeys AS
-SELECT i.indrelid::int AS id, i.indexrelid::int AS indid, k.colid::int AS colid
-  FROM pg_index i, unnest(i.indkey) AS k(colid);
+SELECT x.id, x.indid, k.colid::int AS colid
+  FROM sys.sysindexes x JOIN pg_index i ON i.indexrelid = x.oid, unnest(i.indkey) AS k(colid);
 
 CREATE OR REPLACE FUNCTION sys.object_id(name text) RETURNS int
   AS 'SELECT to_regclass(name)::oid::int' LANGUAGE sql STABLE;

@@ -86,7 +86,7 @@ namespace CommonUtil.Tests
             Db.Sql("create table tran_t(id int primary key);");
             var db = new DBHelper(Db.Conn);
             Assert.True(db.ExecuteNonQuery_RawTrans(new StringBuilder("insert into tran_t values(1);\r\ninsert into tran_t values(2);\r\n"), "good"));
-            db.ExecuteNonQuery_RawTrans(new StringBuilder("insert into tran_t values(3);\r\ninsert into tran_t values(1);\r\n"), "bad");
+            Assert.False(db.ExecuteNonQuery_RawTrans(new StringBuilder("insert into tran_t values(3);\r\ninsert into tran_t values(1);\r\n"), "bad"));
             Assert.Equal(new object[] { 1, 2 }, Db.Sql("select id from tran_t order by id").Rows.Cast<DataRow>().Select(r => r[0]));
         }
 
@@ -147,8 +147,10 @@ namespace CommonUtil.Tests
         public void ReadsColumnsAndTheirCommentTags()
         {
             Db.Sql("create table col_t(id bigint identity(1, 1) primary key, status nvarchar(10) not null default 'A', qty int default 0, created datetime default getdate(), memo nvarchar(max));"
-                + "comment on column col_t.status is '[a=r;e=h;l=h]状态(A=甲,B=乙)'; comment on column col_t.qty is '数量';");
+                + "comment on column col_t.status is '[a=r;e=h;l=h]状态(A=甲,B=乙)'; comment on column col_t.qty is '数量';"
+                + "create table col_heap(code int); create index col_heap_code on col_heap(code); cluster col_heap using col_heap_code;");
             DataTable dt = new DBHelper(Db.Conn).GetColumnInfo("col_t", true);
+            Assert.Equal("False", new DBHelper(Db.Conn).GetColumnInfo("col_heap").Value(0, "PK"));
             Assert.Equal(new[] { "id", "status", "qty", "created", "memo" }, dt.Rows.Cast<DataRow>().Select(r => r["name"].ToString()));
             Assert.Equal(new[] { "bigint(8)", "True", "False", "" }, new[] { dt.Value(0, "typename"), dt.Value(0, "PK"), dt.Value(0, "isnullable"), dt.Value(0, "default") });
             Assert.Equal(new[] { "False", "False", "A", "状态", "A=甲,B=乙", "readonly", "hide", "readonly", "hide" },
@@ -173,7 +175,8 @@ namespace CommonUtil.Tests
                 new[] { Db.Cndt("age", "gt", "25"), Db.Cndt("name", "like", "%n%"), Db.Cndt("memo", "like", "%apple%") }));
 
             Assert.Equal(1, db.IUDData("iud_t", DBHelper_IUD.Delete, null,
-                new[] { Db.Cndt("id", "lt", "4"), Db.Cndt("age", "gte", "20"), Db.Cndt("age", "lte", "40"), Db.Cndt("name", "", "cat") }));
+                new[] { Db.Cndt("id", "lt", "4"), Db.Cndt("age", "gte", "20"), Db.Cndt("age", "lte", "40"), Db.Cndt("name", "", "cat"),
+                    new DB_SqlCondition { Logic = "OR", Field = "id", Value = "9" } }));
 
             Assert.Equal(new[] { "1 ann 99", "2 bob 20", "4 dan 99" },
                 Db.Sql("select id, name, age from iud_t order by id").Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray)));
@@ -188,7 +191,7 @@ namespace CommonUtil.Tests
             Db.Sql("create table gd_t(name nvarchar(20), id int primary key, grp nvarchar(5));"
                 + "insert into gd_t values('f', 6, 'a'), ('c', 2, 'a'), ('a', 3, 'b'), ('e', 1, 'a'), ('b', 5, 'a'), ('d', 4, 'a');");
             var db = new DBHelper(Db.Conn);
-            DataTable page = db.GetData("gd_t", new[] { Db.Cndt("grp", "", "a"), Db.Cndt("id", "in", "1,2,5,6") }, 2, 2, withRowNum: true);
+            DataTable page = db.GetData("gd_t", new[] { Db.Cndt("grp", "", "a"), Db.Cndt("id", "in", "1,2,5,6"), Db.Cndt("name", "in", "'b', c,e,f") }, 2, 2, withRowNum: true);
             Assert.Equal(new[] { "3 b 5", "4 f 6" }, page.Rows.Cast<DataRow>().Select(r => r["row_number"] + " " + r["name"] + " " + r["id"]));
 
             page = db.GetData("gd_t", null, 1, 3, "id, name");
@@ -204,7 +207,7 @@ namespace CommonUtil.Tests
         {
             var db = new DBHelper(Db.Conn);
             var byName = new[] { Db.Cndt("name", "", "ann") };
-            db.IUData_Auto("auto_t", Db.Fields("name", "ann", "city", "x"), true, byName, null, true, true);
+            db.IUData_Auto("auto_t", Db.Fields("name", "ann", "city", "x", "memo", null), true, byName, null, true, true);
             db.IUData_Auto("auto_t", Db.Fields("name", "ann", "city", "y"), true, byName);
             Assert.Equal(new[] { "1 ann y" },
                 Db.Sql("select auto_t_id, name, city from auto_t order by auto_t_id").Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray)));
@@ -217,7 +220,7 @@ namespace CommonUtil.Tests
         public void ReturnsTheNewIdentity()
         {
             Db.Sql("create table nid_t(id bigint identity(1, 1) primary key, name nvarchar(20)); insert into nid_t(name) values('a');");
-            Assert.Equal("2", new DBHelper(Db.Conn).InsertData_WithNewID("nid_t", Db.Fields("name", "b", "skipped", " ")));
+            Assert.Equal("2", new DBHelper(Db.Conn).InsertData_WithNewID("nid_t", Db.Fields("name", "b", "skipped", " ", "unset", null)));
         }
     }
 

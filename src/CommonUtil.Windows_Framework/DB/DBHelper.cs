@@ -328,7 +328,7 @@ namespace CommonUtil
 
         public bool ExecuteNonQuery_RawTrans(StringBuilder sbSql, string transName)
         {
-            sbSql.Insert(0, "BEGIN TRAN " + transName + ";DECLARE @tran_error int;SET @tran_error = 0;     BEGIN TRY \r\n ");
+            sbSql.Insert(0, "BEGIN TRAN " + transName + ";SET @tran_error = 0;     BEGIN TRY \r\n ");
             sbSql.AppendLine(@"END TRY 
  BEGIN CATCH 
  SET @tran_error = @tran_error + 1 
@@ -342,7 +342,8 @@ IF(@tran_error > 0)
  COMMIT TRAN " + transName + @"; 
  END");
 
-            return this.ExecuteNonQuery(sbSql.ToString()) > 0;
+            SqlParameter tranError = new SqlParameter("@tran_error", SqlDbType.Int) { Direction = ParameterDirection.Output };
+            return this.ExecuteNonQuery(sbSql.ToString(), new DbParameter[] { tranError }) > 0 && (int)tranError.Value == 0;
         }
 
         public int ExecuteNonQuery(SqlTransaction trans, string sql, DbParameter[] args = null)
@@ -445,7 +446,7 @@ IF(@tran_error > 0)
     select c.colorder as idx, c.name,
 			(t.name+'('+CAST(c.length as varchar(20))+')') as typename,
 			(case when exists(SELECT 1 FROM sysobjects where xtype='PK' and name in (
-				SELECT name FROM sysindexes WHERE indid in(
+				SELECT name FROM sysindexes WHERE id = c.id AND indid in(
 				SELECT indid FROM sysindexkeys WHERE id = c.id AND colid=c.colid
 				))) then 'True' else 'False' end) as PK,
 			(case c.isnullable when 0 THEN 'False' when 1 THEN 'True' end) as isnullable,
@@ -617,7 +618,7 @@ IF(@tran_error > 0)
                     foreach (var sqlC in lSqlCndt)
                     {
                         pName = "@" + sqlC.Field + "_cndt_" + Guid.NewGuid().ToString().Replace("-", "");
-                        if (sqlC.Logic.IsNullOrWhiteSpace() || !(new string[] { "and", "or" }).Contains(sqlC.Logic))
+                        if (sqlC.Logic.IsNullOrWhiteSpace() || !(new string[] { "and", "or" }).Contains(sqlC.Logic.ToLower()))
                             sqlC.Logic = "and";
 
                         #region 判断sqlC.Field字段的数据库类型
@@ -811,7 +812,7 @@ IF(@tran_error > 0)
                 List<SqlParameter> lSqlParameter = new List<SqlParameter>();
                 foreach (string fName in dic.Keys)
                 {
-                    if (string.IsNullOrWhiteSpace(dic[fName].ToString()))
+                    if (string.IsNullOrWhiteSpace(Convert.ToString(dic[fName])))
                         continue;
                     field = field + "," + fName;
                     SqlParameter para = new SqlParameter("@" + fName, dic[fName]);
@@ -850,7 +851,11 @@ IF(@tran_error > 0)
                     string pName = "";
                     if (sqlC.Operate.ToLower() == "in")
                     {
-                        cndt = cndt + " " + sqlC.Logic + " " + sqlC.Field + " in (" + sqlC.Value + ")";
+                        pName = "@" + sqlC.Field + "_cndt_" + Guid.NewGuid().ToString().Replace("-", "");
+                        string[] values = sqlC.Value.Split(',');
+                        for (int i = 0; i < values.Length; i++)
+                            lSqlParameter.Add(new SqlParameter(pName + "_" + i, values[i].Trim().Trim('\'').Replace("''", "'")));
+                        cndt = cndt + " " + sqlC.Logic + " " + sqlC.Field + " in (" + string.Join(",", values.Select((v, i) => pName + "_" + i)) + ")";
                     }
                     else
                     {
@@ -989,13 +994,13 @@ IF(@tran_error > 0)
                     if (tableInfo.Value(i, "name") == fn)
                     {
                         fieldExist = true;
-                        fieldIsText = dicFieldValue[fn].ToString().Length >= 4000;
+                        fieldIsText = Convert.ToString(dicFieldValue[fn]).Length >= 4000;
                         break;
                     }
                     else
                     {
                         //值超过4000字符，则该字段设为Text类型
-                        if (dicFieldValue[fn].ToString().Length >= 4000)
+                        if (Convert.ToString(dicFieldValue[fn]).Length >= 4000)
                         {
                             fieldIsText = true;
                         }
