@@ -34,7 +34,8 @@ namespace CommonUtil
                     for (int c = 0; c < columnCount; c++)
                     {
                         ICell cell = titleRow == null ? null : titleRow.GetCell(c);
-                        dt.Columns.Add(cell == null ? "" : formatter.FormatCellValue(cell));
+                        string title = cell == null ? "" : formatter.FormatCellValue(cell);
+                        dt.Columns.Add(dt.Columns.Contains(title) ? "" : title);
                     }
                     for (int r = firstRowAsTitle ? sheet.FirstRowNum + 1 : sheet.FirstRowNum; r <= sheet.LastRowNum && sheet.PhysicalNumberOfRows > 0; r++)
                     {

@@ -150,12 +150,12 @@ namespace CommonUtil
 
 		                for (int colIndex = 1; colIndex <= columnCount; colIndex++)
 		                {
-                            Range range = (Range)worksheet.Cells[rowIndex, colIndex];
+                            Range range = (Range)worksheet.UsedRange.Cells[rowIndex, colIndex];
                             string strValue = range.Value2 == null ? ""
 		                                          : range.Text.ToString();
 		                    if (hasTitle && rowIndex == 1)
 		                    {
-		                        dt.Columns.Add(strValue);
+		                        dt.Columns.Add(dt.Columns.Contains(strValue) ? "" : strValue);
 		                    }
 		                    else
 		                    {
@@ -293,7 +293,7 @@ namespace CommonUtil
                     while ((xLine = sr.ReadLine()) != null)
                     {
                         if (xLine == null || xLine.TrimStart().TrimEnd().Trim() == "") continue;
-                        string[] xaryStr = xLine.Split(new string[]{sep}, StringSplitOptions.RemoveEmptyEntries);
+                        string[] xaryStr = xLine.Split(new string[]{sep}, StringSplitOptions.None);
 
                         //列头
                         if (xRow == 0)

@@ -69,18 +69,19 @@ namespace Microsoft.Office.Interop.Excel
 
         public string Name { get { return sheet.SheetName; } }
 
-        /// <summary>From A1 to the last cell used.</summary>
+        /// <summary>From the first cell used to the last, as Excel's: a sheet that begins at B2 has a range that begins there.</summary>
         public Range UsedRange
         {
             get
             {
-                int columns = 0;
+                int first = int.MaxValue, columns = 0;
                 for (int r = 0; r <= sheet.LastRowNum; r++)
                 {
                     IRow row = sheet.GetRow(r);
-                    if (row != null) columns = Math.Max(columns, row.LastCellNum);
+                    if (row != null && row.FirstCellNum >= 0) { first = Math.Min(first, row.FirstCellNum); columns = Math.Max(columns, row.LastCellNum); }
                 }
-                return new Range(sheet, 1, 1, sheet.PhysicalNumberOfRows == 0 ? 0 : sheet.LastRowNum + 1, columns);
+                if (first == int.MaxValue) return new Range(sheet, 1, 1, 0, 0);
+                return new Range(sheet, sheet.FirstRowNum + 1, first + 1, sheet.LastRowNum - sheet.FirstRowNum + 1, columns - first);
             }
         }
 
@@ -100,6 +101,7 @@ namespace Microsoft.Office.Interop.Excel
         public int Count { get { return rows * columns; } }
         public Range Rows { get { return new Range(sheet, row, column, rows, 1); } }
         public Range Columns { get { return new Range(sheet, row, column, 1, columns); } }
+        public Range Cells { get { return this; } }
 
         public object this[object RowIndex, object ColumnIndex]
         {

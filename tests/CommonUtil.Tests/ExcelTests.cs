@@ -84,6 +84,28 @@ namespace CommonUtil.Tests
         }
 
         [Fact]
+        public void SheetFromB2WithRepeatedTitlesReadsWhole()
+        {
+            string path = TempFile(".xls");
+            var book = new HSSFWorkbook();
+            var sheet = book.CreateSheet("s");
+            string[][] cells = { new[] { "a", "a", "b" }, new[] { "1", "2", "3" } };
+            for (int r = 0; r < 2; r++)
+            {
+                var row = sheet.CreateRow(r + 1);
+                for (int c = 0; c < 3; c++) row.CreateCell(c + 1).SetCellValue(cells[r][c]);
+            }
+            using (var fs = File.Create(path)) book.Write(fs);
+
+            DataTable dt = OfficeExcelHelper.GetExcelData(path)[0];
+            Assert.Equal(new object[] { "1", "2", "3" }, dt.Rows[0].ItemArray);
+            Assert.Equal("3", dt.Rows[0]["b"]);
+            dt = NPOI_ExcelHelper.Excel2DataTables(path, true)[0];
+            Assert.Equal(new object[] { System.DBNull.Value, "1", "2", "3" }, dt.Rows[0].ItemArray);
+            Assert.Equal("1", dt.Rows[0]["a"]);
+        }
+
+        [Fact]
         public void CsvWithHeaderWithoutAndOtherSeparator()
         {
             string path = TempFile(".csv");
@@ -101,6 +123,11 @@ namespace CommonUtil.Tests
             File.WriteAllText(path, "a|b\nx|y\n");
             dt = OfficeExcelHelper.Csv2DataTable(path, true, "|");
             Assert.Equal("y", dt.Rows[0]["b"]);
+
+            File.WriteAllText(path, "a,,c\n1,,3\n");
+            dt = OfficeExcelHelper.Csv2DataTable(path);
+            Assert.Equal(new object[] { "1", "", "3" }, dt.Rows[0].ItemArray);
+            Assert.Equal("3", dt.Rows[0]["c"]);
         }
     }
 }
