@@ -44,7 +44,7 @@ namespace CommonUtil.Tests
         {
             var rtb = new TypedRichTextBox { Width = 300, Height = 200, CompleteCnt_prefix = "<", CompleteCnt_postfix = ">" };
             foreach (var w in new[] { "ab", "中国", "abc", "xab", "zzz", "ab cd" }) rtb.AddAutoCnt(w);
-            var uc = new UserControl { Width = 480, Height = 380 };
+            var uc = new UserControl { Left = 40, Top = 30, Width = 440, Height = 340 };
             uc.Controls.Add(rtb);
             using (Show(uc))
             {
@@ -52,6 +52,8 @@ namespace CommonUtil.Tests
                 rtb.Type("1 ab");
                 Assert.True(rtb.lbAutoComplete.Visible);
                 Assert.Same(uc, rtb.lbAutoComplete.Parent);
+                Point caret = rtb.GetPositionFromCharIndex(rtb.SelectionStart);
+                Assert.Equal(new Point(caret.X + 15, caret.Y + 10), rtb.lbAutoComplete.Location);
                 Assert.Equal(new[] { "ab", "abc", "ab cd", "xab" }, rtb.lbAutoComplete.Items.Cast<object>().Select(o => o.ToString()));
                 rtb.Press(Keys.Down);
                 rtb.Press(Keys.Down);
@@ -70,6 +72,24 @@ namespace CommonUtil.Tests
                 rtb.Text = "";
                 rtb.Type("zz\nab c");
                 Assert.Equal(new[] { "ab cd" }, rtb.lbAutoComplete.Items.Cast<object>().Select(o => o.ToString()));
+            }
+        }
+
+        [Fact]
+        public void LineModeOnAFormCompletesTheCaretsLineStart()
+        {
+            var rtb = new TypedRichTextBox { Width = 300, Height = 200, ShowMACafterSpace = false, CompleteCnt_prefix = "<", CompleteCnt_postfix = ">" };
+            rtb.AddAutoCnt("ab");
+            using (var form = Show(rtb))
+            {
+                rtb.Focus();
+                rtb.Text = string.Join(" ", Enumerable.Repeat("wrapped", 40)) + "\n c\nzz";
+                rtb.SelectionStart = rtb.Text.IndexOf("\n c") + 1;
+                rtb.Type("ab");
+                Assert.Same(form, rtb.lbAutoComplete.Parent);
+                Assert.True(rtb.lbAutoComplete.Visible);
+                rtb.Press(Keys.Return);
+                Assert.EndsWith("\n<ab> c\nzz", rtb.Text);
             }
         }
 
@@ -103,6 +123,10 @@ namespace CommonUtil.Tests
                 Assert.Equal(2, tabs.TabCount);
                 tabs.ClickAt(new Point(tab.Right - 9, tab.Y + 8));
                 Assert.Equal(new[] { "first page" }, tabs.TabPages.Cast<TabPage>().Select(p => p.Text));
+                tab = tabs.GetTabRect(0);
+                tabs.ClickAt(new Point(tab.Right - 9, tab.Y + 8));
+                Assert.Equal(0, tabs.TabCount);
+                tabs.ClickAt(new Point(tab.Right - 9, tab.Y + 8));
             }
         }
 

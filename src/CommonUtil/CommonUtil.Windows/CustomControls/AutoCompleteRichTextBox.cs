@@ -162,7 +162,7 @@ namespace CommonUtil.CustomControls
 
         private int GetCurrentLineIndex(string lineCnt)
         {
-            int idx = this.GetLineFromCharIndex(this.SelectionStart);
+            int idx = lineCnt.Substring(0, this.SelectionStart).Split(new string[]{"\r\n", "\r", "\n"}, StringSplitOptions.None).Length - 1;
 
             string cntline = lineCnt;
             string[] NextLineSplit = new string[]{"\r\n", "\r", "\n"};
@@ -183,7 +183,7 @@ namespace CommonUtil.CustomControls
         {
             string[] NextLineSplit = new string[]{"\r\n", "\r", "\n"};
             int idx = GetCurrentLineIndex(lineCnt);
-            string[] lines = lineCnt.Split(NextLineSplit, StringSplitOptions.None);
+            string[] lines = lineCnt.Substring(0, this.SelectionStart).Split(NextLineSplit, StringSplitOptions.None);
             if(idx >= lines.Length)
                 idx = lines.Length - 1;
             return lines[idx];
@@ -261,7 +261,7 @@ namespace CommonUtil.CustomControls
                 Point pLocRelContainer = new Point(x, y);
                 
 
-                UserControl uc = latestUserControl(this, ref pLocRelContainer);
+                ContainerControl uc = latestUserControl(this, ref pLocRelContainer);
                 lbAutoComplete.Location = pLocRelContainer;
                 // 必须用control.add的方式添加才能在鼠标双击事件
                 if (uc != null)
@@ -274,16 +274,16 @@ namespace CommonUtil.CustomControls
             }
         }
 
-        UserControl latestUserControl(Control ctrl, ref Point pLoc, int deep = 0)
+        ContainerControl latestUserControl(Control ctrl, ref Point pLoc, int deep = 0)
         {
-            UserControl uc = null;
+            ContainerControl uc = null;
             if(deep < 10 && ctrl != null)
             {
-                pLoc = new Point(pLoc.X + ctrl.Left, pLoc.Y + ctrl.Top);
-                if(ctrl is UserControl)
-                    uc = (UserControl)ctrl;
+                if(ctrl is UserControl || ctrl is Form)
+                    uc = (ContainerControl)ctrl;
                 else
                 {
+                    pLoc = new Point(pLoc.X + ctrl.Left, pLoc.Y + ctrl.Top);
                     uc = latestUserControl(ctrl.Parent, ref pLoc, deep + 1);
                 }
             }

@@ -57,7 +57,7 @@ namespace CommonUtil.CustomControls
         }
         private void ClosableTabControl_MouseDown(object sender, MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Left) // Only in case Left mouse button is pressed
+            if (e.Button == MouseButtons.Left && SelectedIndex >= 0) // Only in case Left mouse button is pressed
             {
                 int x = e.X;
                 int y = e.Y;
