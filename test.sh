@@ -12,8 +12,9 @@ if [ -n "$need" ]; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need >/dev/null
 fi
 
-read -r pgver pgcluster pgstatus < <(pg_lsclusters -h | awk '{print $1, $2, $4; exit}')
-[ "$pgstatus" = online ] || pg_ctlcluster "$pgver" "$pgcluster" start
+read -r pgver pgcluster pgport pgstatus < <(pg_lsclusters -h | awk '{print $1, $2, $3, $4; exit}')
+# A cluster that is down holds no socket lock; one left behind by a killed server would stop the start.
+[ "$pgstatus" = online ] || { rm -f "/var/run/postgresql/.s.PGSQL.$pgport.lock"; pg_ctlcluster "$pgver" "$pgcluster" start; }
 su postgres -c "psql -qtc \"SELECT 1 FROM pg_roles WHERE rolname = '$(whoami)'\" | grep -q 1 || createuser -s $(whoami)"
 dropdb --if-exists commonutil_test
 createdb commonutil_test
