@@ -59,7 +59,7 @@ static class Translator
 {
     const RegexOptions IC = RegexOptions.IgnoreCase | RegexOptions.Singleline;
 
-    static readonly Regex rawTrans = new Regex(@"^\s*BEGIN TRAN \w*;(?:DECLARE @tran_error int;)?SET @tran_error = 0;\s*BEGIN TRY(.*)END TRY\s+BEGIN CATCH.*$", IC);
+    static readonly Regex rawTrans = new Regex(@"^\s*BEGIN TRAN \w*;SET @tran_error = 0;\s*BEGIN TRY(.*)END TRY\s+BEGIN CATCH.*$", IC);
     static readonly Regex ifNotExistsCreate = new Regex(@"^\s*if\s+not\s+exists\s*\(.*?\)\s*create\s+table\s+", IC);
     static readonly Regex literal = new Regex(@"'(?:[^']|'')*'", IC);
     static readonly (Regex, string)[] rules =
