@@ -13,11 +13,11 @@ using System.Web.UI;
 namespace CommonUtil
 {
     /// <summary>
-    /// 1，该类的CS文件在项目 CsCommon/CommonUtil/CommonUtil.Windows/DBHelper_ext.cs
+    /// 1，该类的CS文件在项目 CommonUtil.Windows/DBHelper_ext.cs
     /// 2，改类引用了:
-    ///         CsCommon/CommonUtil/CommonUtil.Windows/TypeExtension_DataTable.cs
-    ///         CsCommon/CommonUtil/CommonUtil.Windows/TypeExtension_String.cs
-    ///         CsCommon/CommonUtil/CommonUtil.Windows/TypeExtension_Dictionary.cs
+    ///         CommonUtil.Windows/TypeExtension_DataTable.cs
+    ///         CommonUtil.Windows/TypeExtension_String.cs
+    ///         CommonUtil.Windows/TypeExtension_Dictionary.cs
     /// </summary>
     public class DBHelper_ext
     {
