@@ -425,8 +425,7 @@ IF(@tran_error > 0)
         /// <returns></returns>
         public DataTable GetTableInfo()
         {
-            DataTable dtResult = new DataTable();
-            dtResult = CopyOne().Execute2DataTable(@"SELECT * From sys.sysobjects WHERE xtype = 'u'");
+            DataTable dtResult = CopyOne().Execute2DataTable(@"SELECT * From sys.sysobjects WHERE xtype = 'u'");
             return dtResult;
         }
 
@@ -440,8 +439,7 @@ IF(@tran_error > 0)
         /// <returns></returns>
         public DataTable GetColumnInfo(string tableName, bool editMode = false)
         {
-            DataTable dtResult = new DataTable();
-            dtResult = new DBHelper(this.connectionString).Execute2DataTable(
+            DataTable dtResult = new DBHelper(this.connectionString).Execute2DataTable(
     @"    
     select c.colorder as idx, c.name,
 			(t.name+'('+CAST(c.length as varchar(20))+')') as typename,
@@ -459,7 +457,7 @@ IF(@tran_error > 0)
 		left join sys.syscomments m on c.cdefault = m.id
 	where c.id in (select id from sysobjects where name = @tableName)
     order by idx;",
-                new DbParameter[] { new SqlParameter("@tableName", (object)tableName ?? "") }
+                new DbParameter[] { new SqlParameter("@tableName", tableName ?? "") }
             );
             dtResult.TableName = tableName;
 
@@ -611,8 +609,7 @@ IF(@tran_error > 0)
                 string cndt = "";
                 if (lSqlCndt != null)
                 {
-                    DataTable dtTableInfo = new DataTable();
-                    dtTableInfo = GetColumnInfo(tableName);
+                    DataTable dtTableInfo = GetColumnInfo(tableName);
 
                     string pName = "";
                     foreach (var sqlC in lSqlCndt)
@@ -1119,11 +1116,11 @@ IF(@tran_error > 0)
                 watch.Stop();
                 Trace.WriteLine("自动检测" + tableName + "表字段类型耗时(秒)：" + (watch.ElapsedMilliseconds / 1000));
 
-                int result2 = 0;
-                string tableName2 = tableName + "_AutoDtctFT_" + DateTime.Now.ToString("yyMMddHHmmss");
+                int affected = 0;
+                string newTableName = tableName + "_AutoDtctFT_" + DateTime.Now.ToString("yyMMddHHmmss");
 
 
-                string sqlBuild = "create table " + tableName2 + "(";
+                string sqlBuild = "create table " + newTableName + "(";
                 StringBuilder sbSqlBuild = new StringBuilder();
                 foreach (string key in result.Keys)
                 {
@@ -1132,23 +1129,23 @@ IF(@tran_error > 0)
                 sqlBuild = sqlBuild + sbSqlBuild.ToString().Substring(0, sbSqlBuild.Length - 1) + ");";
                 if (autoCreateTable)
                 {
-                    result2 += this.ExecuteNonQuery(sqlBuild);
-                    Trace.WriteLine("Build new table: " + tableName2);
+                    affected += this.ExecuteNonQuery(sqlBuild);
+                    Trace.WriteLine("Build new table: " + newTableName);
                 }
                 sql = sql + sqlBuild;
 
 
-                string sqlInsert = string.Format(@"insert into {0}({1}) select {1} from {2};", tableName2, allField.Substring(1), tableName);
+                string sqlInsert = string.Format(@"insert into {0}({1}) select {1} from {2};", newTableName, allField.Substring(1), tableName);
                 if (autoCreateTable & autoInsertData)
                 {
-                    int ii = this.ExecuteNonQuery(sqlInsert);
-                    result2 += ii;
-                    Trace.WriteLine("Insert " + ii + " rows data into new table: " + tableName2);
+                    int inserted = this.ExecuteNonQuery(sqlInsert);
+                    affected += inserted;
+                    Trace.WriteLine("Insert " + inserted + " rows data into new table: " + newTableName);
                 }
                 sql = sql + Environment.NewLine + Environment.NewLine + sqlInsert;
 
 
-                return result2;
+                return affected;
             }
             catch (Exception ex)
             {
