@@ -89,7 +89,6 @@ namespace CommonUtil.CustomControls
         private void AutoCompleteRichTextBox_KeyDown(object sender, KeyEventArgs e)
         {
             // 如果没有显示就不处理上下左右等键盘事件
-            int kc= e.KeyValue;
             if((e.KeyCode == Keys.Up  || e.KeyCode == Keys.Down  || e.KeyCode == Keys.Return || (ShowMACafterSpace && e.KeyCode == Keys.Space) || e.KeyCode == Keys.Escape)
                 && lbAutoComplete.Visible && lbAutoComplete.Items.Count > 0)
             {
@@ -164,7 +163,6 @@ namespace CommonUtil.CustomControls
         {
             int idx = lineCnt.Substring(0, this.SelectionStart).Split(new string[]{"\r\n", "\r", "\n"}, StringSplitOptions.None).Length - 1;
 
-            string cntline = lineCnt;
             string[] NextLineSplit = new string[]{"\r\n", "\r", "\n"};
             foreach(string nlstr in NextLineSplit)
             {
@@ -173,7 +171,6 @@ namespace CommonUtil.CustomControls
                     string[] lines = lineCnt.Split(NextLineSplit, StringSplitOptions.None);
                     if(idx >= lines.Length)
                         idx = lines.Length - 1;
-                    cntline = lineCnt.Split(NextLineSplit, StringSplitOptions.None).ElementAt(idx);
                     break;
                 }
             }
@@ -199,10 +196,10 @@ namespace CommonUtil.CustomControls
                 return;
             }
             this.TextChanged -=  new System.EventHandler(this.AutoCompleteRichTextBox_TextChanged);
-            string cinnt = CompleteCnt_prefix + lbAutoComplete.SelectedItem.ToString() + CompleteCnt_postfix;
-            int iEnd = matchedStart + cinnt.Length;
+            string cnt = CompleteCnt_prefix + lbAutoComplete.SelectedItem.ToString() + CompleteCnt_postfix;
+            int iEnd = matchedStart + cnt.Length;
             this.Text = this.Text.Remove(matchedStart, this.SelectionStart - matchedStart);
-            this.Text = this.Text.Insert(matchedStart, cinnt);
+            this.Text = this.Text.Insert(matchedStart, cnt);
             this.SelectionStart = iEnd;
             matchedStart = iEnd;
             lbAutoComplete.Hide();
@@ -215,9 +212,7 @@ namespace CommonUtil.CustomControls
             lbAutoComplete.Items.Clear();
             if(!String.IsNullOrWhiteSpace(input))
             {
-                string[] lcmt = new string[lAutoCnt.Count];
-                lAutoCnt.CopyTo(lcmt);
-                List<string> lComment = lcmt.ToList();
+                List<string> lComment = lAutoCnt.ToList();
 
                 for(int i = 0; i < lComment.Count; ++i)
                 {
