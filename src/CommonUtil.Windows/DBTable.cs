@@ -1,12 +1,5 @@
 using System;
 
-#if TRACE
-#endif
-using System.Linq.Expressions;
-
-using System.Web;
-
-
 namespace CommonUtil
 {    
     /// <summary>

@@ -32,7 +32,6 @@ namespace CommonUtil
                        if (dtData == null) continue;
 
                        GemBox.Spreadsheet.ExcelWorksheet ws = ef.Worksheets.Add(dtData.TableName);
-                       GemBox.Spreadsheet.ExcelWorksheet ws2 = ef.Worksheets[0];
 
                        //填充数据
                        if (dtData.Rows.Count > 0)
@@ -292,7 +291,7 @@ namespace CommonUtil
                     int xRow = 0;
                     while ((xLine = sr.ReadLine()) != null)
                     {
-                        if (xLine == null || xLine.TrimStart().TrimEnd().Trim() == "") continue;
+                        if (xLine.Trim() == "") continue;
                         string[] xaryStr = xLine.Split(new string[]{sep}, StringSplitOptions.None);
 
                         //列头
