@@ -161,9 +161,9 @@ namespace CommonUtil.CustomControls
 
         private int GetCurrentLineIndex(string lineCnt)
         {
-            int idx = lineCnt.Substring(0, this.SelectionStart).Split(new string[]{"\r\n", "\r", "\n"}, StringSplitOptions.None).Length - 1;
-
             string[] NextLineSplit = new string[]{"\r\n", "\r", "\n"};
+            int idx = lineCnt.Substring(0, this.SelectionStart).Split(NextLineSplit, StringSplitOptions.None).Length - 1;
+
             foreach(string nlstr in NextLineSplit)
             {
                 if(lineCnt.Contains(nlstr))
